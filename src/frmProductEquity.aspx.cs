@@ -1,0 +1,76 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+using DevExpress.Web.ASPxGridView;
+
+
+public partial class management_frmProductEquity : System.Web.UI.Page
+{
+    #region Profile Object Declaration
+    protected System.Web.Profile.DefaultProfile Profile
+    {
+        get
+        {
+            return ((System.Web.Profile.DefaultProfile)(this.Context.Profile));
+        }
+    }
+    #endregion
+    #region Current Application Instance
+    protected ASP.global_asax ApplicationInstance
+    {
+        get
+        {
+            return ((ASP.global_asax)(this.Context.ApplicationInstance));
+        }
+    }
+    #endregion
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        if (HttpContext.Current.Session["userid"] == null)
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+
+        this.Page.ClientScript.RegisterStartupScript(this.GetType(), "heightL", "<script>height();</script>");
+
+    }
+    protected void btnSearch(object sender, EventArgs e)
+    {
+        this.gridEquity.Settings.ShowFilterRow = true;
+    }
+
+    protected void cmbExport_SelectedIndexChanged(object sender, EventArgs e)
+    {
+        string type = cmbExport.SelectedItem.Value.ToString();
+        int i = int.Parse(type);
+        switch (i)
+        {
+            case 1:
+                this.exporter.WritePdfToResponse();
+                break;
+            case 2:
+                this.exporter.WriteXlsToResponse();
+                break;
+            case 3:
+                this.exporter.WriteRtfToResponse();
+                break;
+            case 4:
+                this.exporter.WriteCsvToResponse();
+                break;
+        }
+    }
+    protected void gridEquity_CustomCallback(object sender, ASPxGridViewCustomCallbackEventArgs e)
+    {
+        if (e.Parameters == "s")
+        {
+            gridEquity.Settings.ShowFilterRow = true;
+        }
+        if (e.Parameters == "All")
+        {
+            gridEquity.FilterExpression = string.Empty;
+        }
+    }
+}
