@@ -11,24 +11,6 @@ using System.Data.SqlClient;
 
 public partial class management_DeliveryCorporateAcAdjustment : System.Web.UI.Page
 {
-    #region Profile Object Declaration
-    protected System.Web.Profile.DefaultProfile Profile
-    {
-        get
-        {
-            return ((System.Web.Profile.DefaultProfile)(this.Context.Profile));
-        }
-    }
-    #endregion
-    #region Current Application Instance
-    protected ASP.global_asax ApplicationInstance
-    {
-        get
-        {
-            return ((ASP.global_asax)(this.Context.ApplicationInstance));
-        }
-    }
-    #endregion
 
     DBEngine oDBEngine = new DBEngine(System.Configuration.ConfigurationManager.AppSettings["DBConnectionDefault"]);
     Converter oconverter = new Converter();

@@ -10,24 +10,6 @@ using DevExpress.Web.ASPxGridView;
 
 public partial class management_frmProductEquity : System.Web.UI.Page
 {
-    #region Profile Object Declaration
-    protected System.Web.Profile.DefaultProfile Profile
-    {
-        get
-        {
-            return ((System.Web.Profile.DefaultProfile)(this.Context.Profile));
-        }
-    }
-    #endregion
-    #region Current Application Instance
-    protected ASP.global_asax ApplicationInstance
-    {
-        get
-        {
-            return ((ASP.global_asax)(this.Context.ApplicationInstance));
-        }
-    }
-    #endregion
 
     protected void Page_Load(object sender, EventArgs e)
     {
