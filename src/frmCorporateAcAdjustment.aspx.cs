@@ -64,7 +64,7 @@ public partial class management_DeliveryCorporateAcAdjustment : System.Web.UI.Pa
         }
         else if (ds.Tables[0].Rows[0][0].ToString() == "1")
         {
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "JS2", "AlertMessage()", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "JS2", "AlertMessage();", true);
         }
     }
 
@@ -296,11 +296,11 @@ public partial class management_DeliveryCorporateAcAdjustment : System.Web.UI.Pa
         }
         if (ds.Tables[0].Rows.Count > 0)
         {
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "JS2", "Display(1)", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "JS2", "Display(1);", true);
         }
         else
         {
-           ScriptManager.RegisterStartupScript(this, this.GetType(), "JS2", "Display(2)", true);            
+           ScriptManager.RegisterStartupScript(this, this.GetType(), "JS2", "Display(2);", true);            
         }
     }
 }
