@@ -50,6 +50,7 @@
         <div id="divResult" style="display: none">
             <asp:GridView ID="grdCorporateAction" runat="server" AutoGenerateColumns="false" ShowFooter="true"
                 OnRowDataBound="grdCorporateAction_RowDataBound">
+                <FooterStyle BackColor="#507CD1" />
                 <Columns>
                     <asp:TemplateField>
                         <HeaderTemplate><asp:CheckBox ID="cbSelectAll" runat="server" /></HeaderTemplate>
