@@ -45,9 +45,14 @@ public class ProductEquityTests
             Assert.Equal(types[i - 1], response.Content.Headers.ContentType.MediaType);
             Assert.StartsWith("attachment", response.Content.Headers.ContentDisposition.ToString());
             byte[] data = response.Content.ReadAsByteArrayAsync().Result;
-            string text = i == 1 ? string.Join("\n", PdfDocument.Open(data).GetPages().Select(p => p.Text))
-                : i == 2 ? string.Join("\n", Enumerable.Range(0, 3).Select(r => new HSSFWorkbook(new MemoryStream(data)).GetSheetAt(0).GetRow(r).GetCell(1).StringCellValue))
-                : System.Text.Encoding.UTF8.GetString(data);
+            string text = System.Text.Encoding.UTF8.GetString(data);
+            if (i == 1)
+                text = string.Join("\n", PdfDocument.Open(data).GetPages().Select(p => p.Text));
+            if (i == 2)
+            {
+                NPOI.SS.UserModel.ISheet sheet = new HSSFWorkbook(new MemoryStream(data)).GetSheetAt(0);
+                text = string.Join("\n", Enumerable.Range(0, sheet.LastRowNum + 1).Select(r => sheet.GetRow(r).GetCell(1).StringCellValue));
+            }
             Assert.Contains("Symbol", text);
             Assert.Contains("TCS", text);
             Assert.Contains("SBIN", text);
