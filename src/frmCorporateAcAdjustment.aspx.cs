@@ -278,7 +278,7 @@ public partial class management_DeliveryCorporateAcAdjustment : System.Web.UI.Pa
             grdCorporateAction.Columns[3].Visible = false;
             grdCorporateAction.Columns[7].Visible = true;
         }
-        else if (ddltype.SelectedItem.Value == "B")
+        else if (ddltype.SelectedItem.Value == "B" && grdCorporateAction.FooterRow != null)
         {
             grdCorporateAction.Columns[3].Visible = true;
             grdCorporateAction.Columns[7].Visible = false;

@@ -36,6 +36,7 @@ public class CorporateActionTests
         string bonus = Show("B", "P001", "INE009A01021", "2", "1").Html;
         Assert.Matches(@"value=""50""[\s\S]*value=""27""[\s\S]*>0\.5000<", bonus);
         Assert.Matches(@"<td[^>]*>Total</td><td[^>]*>155\.0000</td>[\s\S]*>77<", bonus);
+        Assert.Contains("Display(2);", Show("B", "P003", "INE002A01018", "2", "1").Html);
     }
 
     [Fact]
