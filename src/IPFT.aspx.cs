@@ -381,7 +381,6 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
                     + ",IPFTCharge_GnAcCodeST=" + "'" + EscapeSql(unracc) + "'"
                     + ",IPFTCharge_SbAcCodeST=" + "'" + EscapeSql(unreacc) + "'"
 
-                    + ",IPFTCharge_CreateUser=" + createuser
                     + ",IPFTCharge_ModifyUser=" + "'" + lastmodifyuser + "'"
                     + ",IPFTCharge_ModifyDateTime=" + "'" + modifydate + "'"
                    + ",IPFTCharge_ChargeGroupID=" + "'" + EscapeSql(group) + "'"
