@@ -413,7 +413,8 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             Session["cdate"] = createdate;
 
             string strConnectionString = ConfigurationSettings.AppSettings["DBConnectionDefault"];
-            SqlConnection myConnection = new SqlConnection(strConnectionString);
+            using (SqlConnection myConnection = new SqlConnection(strConnectionString))
+            {
             myConnection.Open();
             SqlCommand myCommand = new SqlCommand("IPFTChargeInsert", myConnection);
             myCommand.CommandType = CommandType.StoredProcedure;
@@ -472,7 +473,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
                 myCommand.Parameters.AddWithValue("@IPFTCharge_GnAcCodeST", "");
             }
 
-            if (ddlrsubacc.Items.Count != 0)
+            if (ddlrsubacc.SelectedItem != null)
             {
                 myCommand.Parameters.AddWithValue("@IPFTCharge_SbAcCode", ddlrsubacc.SelectedItem.Value);
             }
@@ -481,7 +482,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
                 myCommand.Parameters.AddWithValue("@IPFTCharge_SbAcCode", "");
             }
 
-            if (ddlunrsubacc.Items.Count != 0)
+            if (ddlunrsubacc.SelectedItem != null)
             {
                 myCommand.Parameters.AddWithValue("@IPFTCharge_SbAcCodeST", ddlunrsubacc.SelectedItem.Value);
             }
@@ -524,9 +525,12 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             myCommand.ExecuteNonQuery();
             myConnection.Close();
             }
+            }
         }
         catch (Exception ex)
         {
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript3", "<script>alert('Not saved: " + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
+            return;
         }
 
         }

@@ -15,12 +15,12 @@ public class IpftTests
 
     // Adds a charge as a user does: the account SYSTM00001 ('Custom') with its sub-account SUB002 brought by the
     // combo's callback, and the service tax account SYSTM00002; returns the newest id of the group.
-    static int Add(Site user, string group, string date, string rate)
+    static int Add(Site user, string group, string date, string rate, string subAccount = "SUB002")
     {
         user.Open("IPFT.aspx?id=ADD");
         string subAccounts = user.Callback("ddlrsubacc", "SYSTM00001").Split('|')[1];
         user.Post("Dateedit", date, "txtrate", rate, "txtrate1", "0.75", "ddltaxapp$V", "Yes",
-            "ddlrmainacc$V", "SYSTM00001", "ddlrsubacc$I", subAccounts, "ddlrsubacc$V", "SUB002",
+            "ddlrmainacc$V", "SYSTM00001", "ddlrsubacc$I", subAccounts, "ddlrsubacc$V", subAccount,
             "ddlunracc$V", "SYSTM00002", "txtGroup", group, "txtGroup_hidden", group, "btnSave", "Save");
         return (int)Scalar("select max(IPFTCharge_ID) from Config_IPFTCharge where IPFTCharge_ChargeGroupID = @p0", group);
     }
@@ -36,6 +36,18 @@ public class IpftTests
         Assert.Contains("<script>ALERT('');</script>", user.Html);
         Assert.Equal(1L, Scalar("select count(*) from Config_IPFTCharge where IPFTCharge_ChargeGroupID = @p0 and IPFTCharge_DateFrom = @p1",
             "G1", new DateTime(2026, 4, 1)));
+    }
+
+    [Fact]
+    public void AddSavesWithoutChosenSubAccountAndReportsAFailure()
+    {
+        Site user = Site.SignedIn();
+        int id = Add(user, "G2", "01-07-2026", "1.5", "");
+        Assert.Equal("", Scalar("select IPFTCharge_SbAcCode from Config_IPFTCharge where IPFTCharge_ID = @p0", id));
+
+        Add(user, "G2", "01-08-2026", "1.5%");
+        Assert.Contains("<script>alert('Not saved: ", user.Html);
+        Assert.DoesNotContain("parent.editwin.close()", user.Html);
     }
 
     [Fact]
