@@ -20,7 +20,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
     Converter oconverter = new Converter();
 
     int ID;
-    string[,] r1;
+    string[,] groupName;
     string createdate, createuser, lastmodifyuser, modifydate, group;
     decimal taxrate, taxrate1;
     string segment, reacc, unreacc, rmainacc, unracc;
@@ -104,52 +104,52 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             };
             Dateedit.Enabled = false;
 
-            string[,] contactPerson;
+            string[,] charge;
             if (segmentid[0, 0] == "FO" || segmentid[0, 0] == "CDX")
             {
                 if (ID != 0)
                 {
-                    contactPerson = oDBEngine.GetFieldValue("Config_IPFTCharge", "IPFTCharge_CompanyID,IPFTCharge_ExchangeSegmentID,IPFTCharge_DateFrom,IPFTCharge_Rate,IPFTCharge_STApplicable,IPFTCharge_ApplicableFor,IPFTCharge_GnAcCode,IPFTCharge_SbAcCode,IPFTCharge_GnAcCodeST,IPFTCharge_SbAcCodeST,IPFTCharge_ChargeGroupID,IPFTCharge_RateOPT", " IPFTCharge_ID=" + ID, 12);
+                    charge = oDBEngine.GetFieldValue("Config_IPFTCharge", "IPFTCharge_CompanyID,IPFTCharge_ExchangeSegmentID,IPFTCharge_DateFrom,IPFTCharge_Rate,IPFTCharge_STApplicable,IPFTCharge_ApplicableFor,IPFTCharge_GnAcCode,IPFTCharge_SbAcCode,IPFTCharge_GnAcCodeST,IPFTCharge_SbAcCodeST,IPFTCharge_ChargeGroupID,IPFTCharge_RateOPT", " IPFTCharge_ID=" + ID, 12);
                 }
                 else
                 {
-                    contactPerson = oDBEngine.GetFieldValue("Config_IPFTCharge", "IPFTCharge_CompanyID,IPFTCharge_ExchangeSegmentID,IPFTCharge_DateFrom,IPFTCharge_Rate,IPFTCharge_STApplicable,IPFTCharge_ApplicableFor,IPFTCharge_GnAcCode,IPFTCharge_SbAcCode,IPFTCharge_GnAcCodeST,IPFTCharge_SbAcCodeST,IPFTCharge_ChargeGroupID,IPFTCharge_RateOPT", " IPFTCharge_ID=" + ID, 12);
+                    charge = oDBEngine.GetFieldValue("Config_IPFTCharge", "IPFTCharge_CompanyID,IPFTCharge_ExchangeSegmentID,IPFTCharge_DateFrom,IPFTCharge_Rate,IPFTCharge_STApplicable,IPFTCharge_ApplicableFor,IPFTCharge_GnAcCode,IPFTCharge_SbAcCode,IPFTCharge_GnAcCodeST,IPFTCharge_SbAcCodeST,IPFTCharge_ChargeGroupID,IPFTCharge_RateOPT", " IPFTCharge_ID=" + ID, 12);
                 }
             }
             else
             {
                 if (ID != 0)
                 {
-                    contactPerson = oDBEngine.GetFieldValue("Config_IPFTCharge", "IPFTCharge_CompanyID,IPFTCharge_ExchangeSegmentID,IPFTCharge_DateFrom,IPFTCharge_Rate,IPFTCharge_STApplicable,IPFTCharge_ApplicableFor,IPFTCharge_GnAcCode,IPFTCharge_SbAcCode,IPFTCharge_GnAcCodeST,IPFTCharge_SbAcCodeST,IPFTCharge_ChargeGroupID,IPFTCharge_RateOPT", " IPFTCharge_ID=" + ID, 12);
+                    charge = oDBEngine.GetFieldValue("Config_IPFTCharge", "IPFTCharge_CompanyID,IPFTCharge_ExchangeSegmentID,IPFTCharge_DateFrom,IPFTCharge_Rate,IPFTCharge_STApplicable,IPFTCharge_ApplicableFor,IPFTCharge_GnAcCode,IPFTCharge_SbAcCode,IPFTCharge_GnAcCodeST,IPFTCharge_SbAcCodeST,IPFTCharge_ChargeGroupID,IPFTCharge_RateOPT", " IPFTCharge_ID=" + ID, 12);
                 }
                 else
                 {
-                    contactPerson = oDBEngine.GetFieldValue("Config_IPFTCharge", "IPFTCharge_CompanyID,IPFTCharge_ExchangeSegmentID,IPFTCharge_DateFrom,IPFTCharge_Rate,IPFTCharge_STApplicable,IPFTCharge_ApplicableFor,IPFTCharge_GnAcCode,IPFTCharge_SbAcCode,IPFTCharge_GnAcCodeST,IPFTCharge_SbAcCodeST,IPFTCharge_ChargeGroupID,IPFTCharge_RateOPT", " IPFTCharge_ID=" + ID, 12);
+                    charge = oDBEngine.GetFieldValue("Config_IPFTCharge", "IPFTCharge_CompanyID,IPFTCharge_ExchangeSegmentID,IPFTCharge_DateFrom,IPFTCharge_Rate,IPFTCharge_STApplicable,IPFTCharge_ApplicableFor,IPFTCharge_GnAcCode,IPFTCharge_SbAcCode,IPFTCharge_GnAcCodeST,IPFTCharge_SbAcCodeST,IPFTCharge_ChargeGroupID,IPFTCharge_RateOPT", " IPFTCharge_ID=" + ID, 12);
                 }
             };
 
-            ddlcmpname.Value = contactPerson[0, 0];
+            ddlcmpname.Value = charge[0, 0];
             ddlcmpname.ClientEnabled = false;
             ddlsegment.ClientEnabled = false;
             string otype;
-            otype = contactPerson[0, 1].ToString();
+            otype = charge[0, 1].ToString();
             if (otype != "0")
             {
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "script", "<script>display();</script>");
             }
-            ddlsegment.Value = contactPerson[0, 1];
-            if (contactPerson[0, 2] != "")
+            ddlsegment.Value = charge[0, 1];
+            if (charge[0, 2] != "")
             {
-                Dateedit.Value = Convert.ToDateTime(contactPerson[0, 2]);
+                Dateedit.Value = Convert.ToDateTime(charge[0, 2]);
             }
             else
             {
                 Dateedit.Value = null;
             };
-            txtrate.Text = contactPerson[0, 3];
-            txtrate1.Text = contactPerson[0, 11];
+            txtrate.Text = charge[0, 3];
+            txtrate1.Text = charge[0, 11];
             #region Taxapply
-            ddltaxapp.Value = contactPerson[0, 4];
+            ddltaxapp.Value = charge[0, 4];
             if (ddltaxapp.Text == "Yes")
             {
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "js1", "<script>displayt();</script>");
@@ -160,7 +160,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             }
             #endregion
             #region chargeapply
-            cmbcharge.Value = contactPerson[0, 5];
+            cmbcharge.Value = charge[0, 5];
             if (cmbcharge.Text == "None")
             {
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "js", "<script>displaynotaccount();</script>");
@@ -175,9 +175,9 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             }
             #endregion
             #region accounts1
-            ddlrmainacc.Value = contactPerson[0, 6];
-            ddlrsubacc.Value = contactPerson[0, 7];
-            if (contactPerson[0, 7].ToString() != "0" && ddlrsubacc.Value != null)
+            ddlrmainacc.Value = charge[0, 6];
+            ddlrsubacc.Value = charge[0, 7];
+            if (charge[0, 7].ToString() != "0" && ddlrsubacc.Value != null)
             {
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "test", "<script>displaysubclient();</script>");
                 this.FillSubAccount(ddlrmainacc.Value.ToString());
@@ -189,9 +189,9 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             #endregion
 
             #region accounts2
-            ddlunracc.Value = contactPerson[0, 8];
-            ddlunrsubacc.Value = contactPerson[0, 9];
-            if (contactPerson[0, 9].ToString() != "0" && ddlunrsubacc.Value != null)
+            ddlunracc.Value = charge[0, 8];
+            ddlunrsubacc.Value = charge[0, 9];
+            if (charge[0, 9].ToString() != "0" && ddlunrsubacc.Value != null)
             {
                 this.FillUnSubAccount(ddlunracc.Value.ToString());
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "test1", "<script>displaytax();</script>");
@@ -201,15 +201,15 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "test1", "<script>displaytaxnot();</script>");
             }
             #endregion
-            if (contactPerson[0, 10].ToString().Trim() == "")
+            if (charge[0, 10].ToString().Trim() == "")
             {
                 txtGroup.Text = "";
             }
             else
             {
-                r1 = oDBEngine.GetFieldValue("Master_ChargeGroup", "(isnull(ChargeGroup_Name,''))+'[' + ChargeGroup_Code+']'" + "as d", "ChargeGroup_Type='2'" + "and ChargeGroup_Code='" + contactPerson[0, 10] + "'", 1);
-                txtGroup.Text = r1[0, 0];
-                txtGroup_hidden.Text = contactPerson[0, 10];
+                groupName = oDBEngine.GetFieldValue("Master_ChargeGroup", "(isnull(ChargeGroup_Name,''))+'[' + ChargeGroup_Code+']'" + "as d", "ChargeGroup_Type='2'" + "and ChargeGroup_Code='" + charge[0, 10] + "'", 1);
+                txtGroup.Text = groupName[0, 0];
+                txtGroup_hidden.Text = charge[0, 10];
             }
            
         }
@@ -217,8 +217,8 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
         {
             ddlcmpname.Value = Session["LastCompany"].ToString();
             #region Session
-            string[,] strChk;
-            strChk = oDBEngine.GetFieldValue("tbl_master_segment", "seg_name", " seg_id='" + HttpContext.Current.Session["userlastsegment"].ToString() + "'", 1);
+            string[,] segmentName;
+            segmentName = oDBEngine.GetFieldValue("tbl_master_segment", "seg_name", " seg_id='" + HttpContext.Current.Session["userlastsegment"].ToString() + "'", 1);
             string[,] segmentid;
             segmentid = oDBEngine.GetFieldValue("tbl_master_companyexchange", "exch_segmentid", " exch_internalid='" + HttpContext.Current.Session["usersegid"].ToString() + "'", 1);
             if (segmentid[0, 0] == "FO" || segmentid[0, 0] == "CDX")
@@ -234,9 +234,9 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
                 td_old.Visible = false;
             };
 
-            if (strChk[0, 0] != "n")
+            if (segmentName[0, 0] != "n")
             {
-                ddlsegment.Text = strChk[0, 0];
+                ddlsegment.Text = segmentName[0, 0];
             };
             #endregion
             ddlcmpname.ClientEnabled = false;
