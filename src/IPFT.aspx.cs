@@ -132,7 +132,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             ddlcmpname.ClientEnabled = false;
             ddlsegment.ClientEnabled = false;
             string otype;
-            otype = charge[0, 1].ToString();
+            otype = charge[0, 1];
             if (otype != "0")
             {
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "script", "<script>display();</script>");
@@ -177,7 +177,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             #region accounts1
             ddlrmainacc.Value = charge[0, 6];
             ddlrsubacc.Value = charge[0, 7];
-            if (charge[0, 7].ToString() != "0" && ddlrsubacc.Value != null)
+            if (charge[0, 7] != "0" && ddlrsubacc.Value != null)
             {
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "test", "<script>displaysubclient();</script>");
                 this.FillSubAccount(ddlrmainacc.Value.ToString());
@@ -191,7 +191,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             #region accounts2
             ddlunracc.Value = charge[0, 8];
             ddlunrsubacc.Value = charge[0, 9];
-            if (charge[0, 9].ToString() != "0" && ddlunrsubacc.Value != null)
+            if (charge[0, 9] != "0" && ddlunrsubacc.Value != null)
             {
                 this.FillUnSubAccount(ddlunracc.Value.ToString());
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "test1", "<script>displaytax();</script>");
@@ -201,7 +201,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
                 this.Page.ClientScript.RegisterStartupScript(typeof(Page), "test1", "<script>displaytaxnot();</script>");
             }
             #endregion
-            if (charge[0, 10].ToString().Trim() == "")
+            if (charge[0, 10].Trim() == "")
             {
                 txtGroup.Text = "";
             }
@@ -261,7 +261,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             cmbcharge.Value = "All";
             #endregion
             txtdate.Text = "";
-            Dateedit.Value = Convert.ToDateTime(DateTime.Today);
+            Dateedit.Value = DateTime.Today;
             txtrate.Text = "";
             txtrate1.Text = "";
             HttpContext.Current.Session["KeyVal"] = 0;
@@ -323,7 +323,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             }
             else
             {
-                taxrate = Convert.ToDecimal(txtrate.Text.ToString());
+                taxrate = Convert.ToDecimal(txtrate.Text);
             }
             if (txtrate1.Text == "")
             {
@@ -331,7 +331,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             }
             else
             {
-                taxrate1 = Convert.ToDecimal(txtrate1.Text.ToString());
+                taxrate1 = Convert.ToDecimal(txtrate1.Text);
             }
 
             
@@ -366,7 +366,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             }
             else
             {
-                group =txtGroup_hidden.Text.ToString();
+                group =txtGroup_hidden.Text;
             }
             string SqlQuery;
                 SqlQuery = "IPFTCharge_CompanyID=" + "'" + EscapeSql(Convert.ToString(ddlcmpname.SelectedItem.Value)) + "'"
@@ -397,10 +397,10 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
             string uFlage = "";
 
         DataTable DTTRAN = new DataTable();
-        DTTRAN = oDBEngine.GetDataTable("select IPFTCharge_DateFrom from Config_IPFTCharge where IPFTCharge_ExchangeSegmentID='" + Session["Usersegid"].ToString() + "' and IPFTCharge_CompanyID='" + Session["LastCompany"].ToString() + "' and IPFTCharge_ChargeGroupID='" + EscapeSql(txtGroup_hidden.Text.ToString()) + "' ");
+        DTTRAN = oDBEngine.GetDataTable("select IPFTCharge_DateFrom from Config_IPFTCharge where IPFTCharge_ExchangeSegmentID='" + Session["Usersegid"].ToString() + "' and IPFTCharge_CompanyID='" + Session["LastCompany"].ToString() + "' and IPFTCharge_ChargeGroupID='" + EscapeSql(txtGroup_hidden.Text) + "' ");
         for (int i = 0; i < DTTRAN.Rows.Count; i++)
         {
-            if (DTTRAN.Rows[i]["IPFTCharge_DateFrom"].ToString() == Convert.ToString(Dateedit.Value).ToString())
+            if (DTTRAN.Rows[i]["IPFTCharge_DateFrom"].ToString() == Convert.ToString(Dateedit.Value))
             {
                 uFlage = "checked";
                 this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript21", "<script>ALERT('');</script>");
@@ -506,7 +506,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
 
             if (txtGroup_hidden.Text != "")
             {
-                myCommand.Parameters.AddWithValue("@IPFTCharge_ChargeGroupID", txtGroup_hidden.Text.ToString());
+                myCommand.Parameters.AddWithValue("@IPFTCharge_ChargeGroupID", txtGroup_hidden.Text);
             }
             else
             {
@@ -539,15 +539,11 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
 
     void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
     {
-        string arg = eventArgument.ToString();
         string[] split_array;
-        string split_arg = arg;
-        char[] char_array = new char[1];
-        char_array[0] = '~';
-        split_array = split_arg.Split(char_array);
+        split_array = eventArgument.Split('~');
         if (split_array[0] == "AccRel")
         {
-            Session["Key"] = split_array[1].ToString();
+            Session["Key"] = split_array[1];
             DT = oDBEngine.GetDataTable(" Master_MainAccount ", "MainAccount_SubLedgerType", " MainAccount_AccountCode='" + EscapeSql(split_array[1]) + "'");
             if (DT.Rows.Count > 0)
             {
@@ -563,7 +559,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
         }
         if (split_array[0] == "AccUnRel")
         {
-            Session["Key"] = split_array[1].ToString();
+            Session["Key"] = split_array[1];
             DT = oDBEngine.GetDataTable(" Master_MainAccount ", "MainAccount_SubLedgerType", " MainAccount_AccountCode='" + EscapeSql(split_array[1]) + "'");
             if (DT.Rows.Count > 0)
             {
@@ -579,7 +575,7 @@ public partial class management_IPFT : System.Web.UI.Page, System.Web.UI.ICallba
         }
         if (split_array[0] == "Segment")
         {
-            Session["Key"] = split_array[1].ToString();
+            Session["Key"] = split_array[1];
             DT = oDBEngine.GetDataTable("tbl_master_companyExchange", "exch_segmentId", " exch_compId='" + EscapeSql(split_array[1]) + "'");
             if (DT.Rows.Count > 0)
             {
