@@ -208,7 +208,7 @@ public partial class management_DeliveryCorporateAcAdjustment : System.Web.UI.Pa
             finally
             {
                 if (cnn != null)
-                { ((IDisposable)cnn).Dispose(); }
+                { cnn.Dispose(); }
             }
         }
     }

@@ -26,9 +26,7 @@ public partial class management_frmProductEquity : System.Web.UI.Page
 
     protected void cmbExport_SelectedIndexChanged(object sender, EventArgs e)
     {
-        string type = cmbExport.SelectedItem.Value.ToString();
-        int i = int.Parse(type);
-        switch (i)
+        switch (int.Parse(cmbExport.SelectedItem.Value.ToString()))
         {
             case 1:
                 this.exporter.WritePdfToResponse();
